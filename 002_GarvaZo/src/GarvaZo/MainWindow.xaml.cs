@@ -51,7 +51,7 @@ namespace VideoOS.Installer.Setup
 
             if (extracted != null)
             {
-                MessageBox.Show(extracted, Resources.ErrorOccured, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(extracted, Properties.Resources.ErrorOccured, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return 1;
             }
 
