@@ -127,12 +127,13 @@ namespace VideoOS.ServerConfigurator.CertificateConfigurator
                 return new RegistrationResult(RegisterClientStatus.ManagementServerNotAvailable);
             }
 
+            var hostName = HostName;
             foreach (var certificateGroup in certificateGroups)
             {
+                var scheme = certificateGroup.UseEncryption ? Uri.UriSchemeHttps : Uri.UriSchemeHttp;
                 foreach (var endpoint in certificateGroup.Endpoints)
                 {
-                    var scheme = certificateGroup.UseEncryption ? Uri.UriSchemeHttps : Uri.UriSchemeHttp;
-                    var address = new UriBuilder(scheme, HostName, endpoint.Port, endpoint.Name + "/").Uri;
+                    var address = new UriBuilder(scheme, hostName, endpoint.Port, endpoint.Name + "/").Uri;
                     progress?.Report(address.ToString());
                     try
                     {
