@@ -21,16 +21,17 @@ namespace VideoOS.ServerConfigurator.Tests
         }
 
         [Fact]
-        public void ListCertificateGroups_PrintsEachGroupWithItsPresentersTitle()
+        public void ListCertificateGroups_PrintsEachGroupOfTheShippedConfiguration()
         {
-            WriteConfiguration();
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigurationFile));
+            File.Copy(Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "ServerConfigurator.xml"), ConfigurationFile, true);
 
             var (code, output) = Run("/listcertificategroups");
 
             Assert.Equal(0, code);
             Assert.Contains("Groups found on this PC:", output);
-            Assert.Contains($"Found 'Server certificate' group with ID = {ServerGroup}", output);
-            Assert.Contains($"Found 'Streaming media certificate' group with ID = {StreamingGroup}", output);
+            Assert.Contains("Found 'Server certificate' group with ID = 28e7635a-4b0a-4078-8fac-80ddd5a8b5dc", output);
+            Assert.Contains("Found 'Streaming media certificate' group with ID = f2e88d89-2761-4cd9-aeb4-6b2b9509b53e", output);
         }
 
         [Fact]
