@@ -57,7 +57,7 @@ namespace VideoOS.ServerConfigurator.MainApp
 			{
 				landingPageIndex = viewModel.SubViewModels.IndexOf(x => x.Visibility == Visibility.Visible);
 			}
-			else if (viewModel.SubViewModels.ElementAt(landingPageIndex).Visibility != Visibility.Visible)
+			else if (viewModel.SubViewModels.ElementAtOrDefault(landingPageIndex)?.Visibility != Visibility.Visible)
 			{
 				landingPageIndex = -1;
 			}
