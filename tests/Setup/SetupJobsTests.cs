@@ -160,6 +160,12 @@ namespace VideoOS.Installer.Setup.Tests
             Assert.Null(execute.ValidateAndExtractExternalZipFile());
             Assert.Equal(new[] { InstallerFileName }, Directory.GetFiles(_folder).Select(Path.GetFileName));
             Assert.Null(await execute.StartInstaller(args, false));
+
+            // Unpacking again into that folder fails, as the installer is there already, and keeps what the folder holds.
+            string usersFile = Path.Combine(_folder, "notes.txt");
+            File.WriteAllText(usersFile, "mine");
+            Assert.NotNull(execute.ValidateAndExtractExternalZipFile());
+            Assert.True(File.Exists(usersFile));
         }
 
         [Fact]
@@ -202,7 +208,8 @@ namespace VideoOS.Installer.Setup.Tests
         [Fact]
         public void LanguageWithoutResourcesOfItsOwnGetsTheNeutralStrings()
         {
-            InstallerOptions options = CommandLineInterpreter.GetOptions(new[] { "--language=de-DE" });
+            InstallerOptions options = CommandLineInterpreter.GetOptions(new[] { "--language=de-DE", "--en-US" });
+            Assert.True(options.ignored);
             CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
             try
             {

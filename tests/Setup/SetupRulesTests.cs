@@ -40,9 +40,10 @@ namespace VideoOS.Installer.Setup.Tests
         }
 
         [Fact]
-        public void ParametersAreSplitOnColons()
+        public void ParametersAreSplitOnColonsOutsideBrackets()
         {
             Assert.Equal(new[] { "a", "b", "c" }, CommandLineInterpreter.GetOptions(new[] { "--parameters=a:b:c" }).Parameters);
+            Assert.Equal(new[] { "a", "http://localhost", "c" }, CommandLineInterpreter.GetOptions(new[] { "--parameters=a:[http://localhost]:c" }).Parameters);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace VideoOS.Installer.CommandLine
             HashSet<FieldInfo> setFields = new HashSet<FieldInfo>();
 
             // /name=value, -name=value or --name=value
-            Regex regex = new Regex(@"^(/|--?)(?<name>\w+)(=(?<value>.*))?$");
+            Regex regex = new Regex(@"^(/|--?)(?<name>[\w-]+)(=(?<value>.*))?$");
 
             foreach (string argument in args)
             {
@@ -70,7 +70,9 @@ namespace VideoOS.Installer.CommandLine
                     var optionListAttribute = fields[field] as OptionListAttribute;
                     if (optionListAttribute != null)
                     {
-                        field.SetValue(options, value.Split(optionListAttribute.Separator).ToList());
+                        // A separator between '[' and ']' belongs to the value, the brackets do not.
+                        string separator = Regex.Escape(optionListAttribute.Separator.ToString());
+                        field.SetValue(options, Regex.Split(value, separator + @"(?![^\[]*\])").Select(item => Regex.Replace(item, @"^\[(.*)\]$", "$1")).ToList());
                         continue;
                     }
 

@@ -30,6 +30,7 @@ namespace VideoOS.Installer.Setup
         public string ValidateAndExtractExternalZipFile()
         {
             string error = null;
+            bool extractFolderExisted = Directory.Exists(_extractFolder);
 
             string zipFileName = InitialData.ExternalZipSpecification.ZipFileName;
             if (!string.IsNullOrEmpty(zipFileName)) // External archive was found - use it
@@ -53,7 +54,7 @@ namespace VideoOS.Installer.Setup
                 error = Extract.ExtractEmbeddedZip(_extractFolder, _progressBar);
             }
 
-            if (error != null && Directory.Exists(_extractFolder))
+            if (error != null && !extractFolderExisted && Directory.Exists(_extractFolder))
             {
                 Directory.Delete(_extractFolder, true);
             }

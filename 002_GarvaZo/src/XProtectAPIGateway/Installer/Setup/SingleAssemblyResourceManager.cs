@@ -50,7 +50,7 @@ namespace VideoOS.Installer.Setup
             {
                 resourceSets[key] = CreateResourceSet(culture, fallback);
             }
-            return resourceSets[key]?[name];
+            return resourceSets[key] != null && resourceSets[key].TryGetValue(name, out string value) ? value : null;
         }
 
         /// <summary>
