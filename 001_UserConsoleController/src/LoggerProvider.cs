@@ -32,20 +32,20 @@ namespace VideoOS.ServerConfigurator
             {
                 if (e.Key == "Filename" || e.Key == "Archive")
                 {
-                    var Fn = (string)e.Value2;
-                    Fn = Fn.Replace("~", "").Replace("/", "\\");
-                    if (Path.IsPathRooted(Fn))
+                    var fileName = (string)e.Value2;
+                    fileName = fileName.Replace("~", "").Replace("/", "\\");
+                    if (Path.IsPathRooted(fileName))
                     {
-                        Fn = Fn.TrimStart('\\');
+                        fileName = fileName.TrimStart('\\');
                     }
                     if (e.Key == "Filename")
                     {
-                        _logfile = Path.Combine(CommonApplicationDataFolder, Fn);
+                        _logfile = Path.Combine(CommonApplicationDataFolder, fileName);
                         e.Value = _logfile;
                     }
                     else
                     {
-                        e.Value = Path.Combine(CommonApplicationDataFolder, Fn);
+                        e.Value = Path.Combine(CommonApplicationDataFolder, fileName);
                     }
                 }
             }
@@ -60,10 +60,10 @@ namespace VideoOS.ServerConfigurator
         {
             get
             {
-                var str = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                str = Path.Combine(str, _applicationResources.CompanyName);
-                str = Path.Combine(str, _applicationResources.ServerConfiguratorInstallFolder);
-                return str;
+                var folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                folder = Path.Combine(folder, _applicationResources.CompanyName);
+                folder = Path.Combine(folder, _applicationResources.ServerConfiguratorInstallFolder);
+                return folder;
             }
         }
 
@@ -80,13 +80,13 @@ namespace VideoOS.ServerConfigurator
                 ver = "0.0.0.0";
             }
 
-            var deviceRegEx = "(?<Major>\\d*)\\.(?<Minor>\\d*)\\.(?<Server>[a-z]*)(?<Build>\\d*)\\.(?<Revision>\\d*)";
-            var dregex = new Regex(deviceRegEx, RegexOptions.IgnoreCase);
-            var result = dregex.Match(ver);
+            var versionPattern = "(?<Major>\\d*)\\.(?<Minor>\\d*)\\.(?<Server>[a-z]*)(?<Build>\\d*)\\.(?<Revision>\\d*)";
+            var versionRegex = new Regex(versionPattern, RegexOptions.IgnoreCase);
+            var result = versionRegex.Match(ver);
             if (!result.Success) return ver;
-            var v = new Version(Convert.ToInt32(result.Groups["Major"].Value, CultureInfo.InvariantCulture), Convert.ToInt32(result.Groups["Minor"].Value, CultureInfo.InvariantCulture),
+            var version = new Version(Convert.ToInt32(result.Groups["Major"].Value, CultureInfo.InvariantCulture), Convert.ToInt32(result.Groups["Minor"].Value, CultureInfo.InvariantCulture),
                 Convert.ToInt32(result.Groups["Build"].Value, CultureInfo.InvariantCulture), Convert.ToInt32(result.Groups["Revision"].Value, CultureInfo.InvariantCulture));
-            return CreateVersionDisplayValue(v);
+            return CreateVersionDisplayValue(version);
 
         }
 
@@ -113,10 +113,8 @@ namespace VideoOS.ServerConfigurator
 
         private static string CreateVersionDisplayValue(Version ver)
         {
-            var displayVal = String.Format(CultureInfo.InvariantCulture, "{0}.{1}{2}", ver.Major
+            return String.Format(CultureInfo.InvariantCulture, "{0}.{1}{2}", ver.Major
                 , ver.Minor, GetRevisionLetter(ver.Revision));
-
-            return displayVal;
         }
 
         private static string GetRevisionLetter(int revision)

@@ -44,8 +44,8 @@ namespace VideoOS.ServerConfigurator.MainApp
 		{
 			Thread.CurrentThread.CurrentUICulture = applicationSettingsQueryModel.ApplicationUICulture;
 			_mainWindow = new MainWindow();
-			var version = Assembly.GetExecutingAssembly();
-			var cultureProvider = new CultureProvider(version);
+			var assembly = Assembly.GetExecutingAssembly();
+			var cultureProvider = new CultureProvider(assembly);
 
 			CreateViewModel = () =>
 				 new ServerConfiguratorViewModel(applicationSettingsQueryModel, certificateQueryModel, registrationQueryModel, commandModel,
