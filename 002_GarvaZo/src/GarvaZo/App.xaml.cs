@@ -30,8 +30,7 @@ namespace VideoOS.Installer.Setup
             _mainWindow = new MainWindow(name) { DataContext = _viewModel };
             _mainWindow.Show();
 
-            int code = await _mainWindow.StartProcess(_viewModel, _options, _args);
-            _exitCode = code;
+            _exitCode = await _mainWindow.StartProcess(_viewModel, _options, _args);
 
             _mainWindow.Close();
         }

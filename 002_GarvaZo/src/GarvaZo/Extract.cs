@@ -15,7 +15,7 @@ namespace VideoOS.Installer.Setup
     /// </summary>
     public static class Extract
     {
-        private static string EmbeddedeZip = "InitialData.EmbeddedZip";
+        private static string EmbeddedZip = "InitialData.EmbeddedZip";
         private static char[] alphanum = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz".ToCharArray();
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace VideoOS.Installer.Setup
         /// <returns>Null on success, a non-empty string on error.</returns>
         public static string ExtractEmbeddedFiles(IEnumerable<string> fileNames, string extractFolder, IProgress<int> progressObserver)
         {
-            using (Stream zipStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(Extract).Namespace + "." + EmbeddedeZip))
+            using (Stream zipStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(Extract).Namespace + "." + EmbeddedZip))
             {
                 return ExtractStream(zipStream, (ZipArchive archive) => ExtractFiles(archive, fileNames, extractFolder), progressObserver);
             }
@@ -41,7 +41,7 @@ namespace VideoOS.Installer.Setup
         /// <returns>Null on success, a non-empty string on error.</returns>
         internal static string ExtractEmbeddedZip(string extractFolder, IProgress<int> progressObserver)
         {
-            using (Stream zipStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(Extract).Namespace + "." + EmbeddedeZip))
+            using (Stream zipStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(Extract).Namespace + "." + EmbeddedZip))
             {
                 return ExtractStream(zipStream, (ZipArchive archive) => ExtractToDirectory(archive, extractFolder), progressObserver);
             }

@@ -47,11 +47,11 @@ namespace VideoOS.Installer.Setup
         {
             Execute execute = new Execute(options, setupViewModel.ProgressBar, setupViewModel.StatusProgress);
 
-            string extracted = await Task.Run(() => execute.ValidateAndExtractExternalZipFile());
+            string error = await Task.Run(() => execute.ValidateAndExtractExternalZipFile());
 
-            if (extracted != null)
+            if (error != null)
             {
-                MessageBox.Show(extracted, Properties.Resources.ErrorOccured, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(error, Properties.Resources.ErrorOccured, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return 1;
             }
 
